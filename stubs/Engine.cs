@@ -73,7 +73,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool kept;
         public bool activeSelf { get; private set; } = true;
-        public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public Transform transform => (Transform)components[0];
 
         public GameObject(string name)
@@ -86,7 +85,7 @@ namespace UnityEngine
         public void SetActive(bool value) => activeSelf = value;
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public T AddComponent<T>() where T : Component, new() => (T)Add(new T());
-        public static GameObject Find(string name) => Engine.All().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
+        public static GameObject Find(string name) => Engine.Active().FirstOrDefault(g => g.name == name);
 
         private Component Add(Component component)
         {
@@ -192,7 +191,7 @@ namespace UnityEngine
 
     public class Camera : Component
     {
-        public static Camera main => Engine.All().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null);
+        public static Camera main => Engine.Active().Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null);
         public Vector3 ScreenToWorldPoint(Vector3 position) => position;
     }
 
@@ -209,7 +208,7 @@ namespace UnityEngine
     {
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
         {
-            foreach (GameObject g in Engine.All().Where(g => g.activeInHierarchy && g.GetComponent<BoxCollider2D>() != null))
+            foreach (GameObject g in Engine.Active().Where(g => g.GetComponent<BoxCollider2D>() != null))
             {
                 Vector3 centre = g.transform.position, size = g.transform.lossyScale;
                 if (Math.Abs(origin.x - centre.x) <= size.x / 2 && Math.Abs(origin.y - centre.y) <= size.y / 2)
@@ -226,9 +225,11 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> roots = new List<GameObject>();
 
-        internal static IEnumerable<GameObject> All() => roots.ToList().SelectMany(Tree);
+        // An object is active only when it and all its parents are, so an inactive one's subtree is skipped.
+        internal static IEnumerable<GameObject> Active() => roots.ToList().SelectMany(Tree);
 
-        private static IEnumerable<GameObject> Tree(GameObject g) => new[] { g }.Concat(g.transform.Cast<Transform>().SelectMany(t => Tree(t.gameObject)));
+        private static IEnumerable<GameObject> Tree(GameObject g) =>
+            g.activeSelf ? new[] { g }.Concat(g.transform.Cast<Transform>().SelectMany(t => Tree(t.gameObject))) : Enumerable.Empty<GameObject>();
 
         internal static void Send(Component component, string message) =>
             component.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
@@ -239,7 +240,7 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Input.pressed = mousePressed;
-            List<MonoBehaviour> scripts = All().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>().ToList();
+            List<MonoBehaviour> scripts = Active().SelectMany(g => g.components).OfType<MonoBehaviour>().ToList();
             foreach (MonoBehaviour script in scripts.Where(s => !s.started))
             {
                 script.started = true;
