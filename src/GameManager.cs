@@ -326,12 +326,16 @@ public class GameManager : MonoBehaviour
 
     public void AutoComplete()
     {
-        // Each round is another 27 random legal moves, repeated until the order happens to be
-        // solved.
+        // Each round swaps the first cell out of order with the tile that belongs there, so at most
+        // one round a cell solves the board. The gap ends in the last cell.
         while (!CompletionCheck())
         {
-            Shuffle();
+            int i = pieces.FindIndex(piece => piece.name != $"{pieces.IndexOf(piece)}");
+            int j = pieces.FindIndex(piece => piece.name == $"{i}");
+            (pieces[i].localPosition, pieces[j].localPosition) = (pieces[j].localPosition, pieces[i].localPosition);
+            (pieces[i], pieces[j]) = (pieces[j], pieces[i]);
         }
+        emptyspace = (size * size) - 1;
     }
 
 

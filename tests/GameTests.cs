@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -108,8 +109,17 @@ public class GameTests
     [Fact]
     public void AutoCompleteSolvesTheBoard()
     {
-        Run("AutoComplete");
-        Assert.Equal(Solved, Board());
+        // Solving must not freeze the game: ten boards take well under half a second.
+        Stopwatch clock = Stopwatch.StartNew();
+        for (int round = 0; round < 10; round++)
+        {
+            Run("Reset");
+            Run("AutoComplete");
+            Assert.Equal(Solved, Board());
+        }
+        Assert.InRange(clock.ElapsedMilliseconds, 0, 500);
+        Slide();
+        Assert.Equal("5", Board()[8]);
     }
 
     [Fact]
