@@ -73,16 +73,16 @@ public class GameManager : MonoBehaviour
                 {
                     // Half the gap is trimmed from each side of the texture cell, so the image
                     // matches the shrunken tile. V is flipped because row 0 is the top.
-                    float gap2 = gap / 2;
+                    float halfGap = gap / 2;
                     // Reading .mesh gives each tile its own mesh copy, so the UVs here don't touch
                     // the shared prefab mesh.
                     Mesh mesh = piece.GetComponent<MeshFilter>().mesh;
                     Vector2[] uv = new Vector2[4];
 
-                    uv[0] = new Vector2((width * col) + gap2, 1 - ((width * (row + 1)) - gap2));
-                    uv[1] = new Vector2((width * (col + 1)) - gap2, 1 - ((width * (row + 1)) - gap2));
-                    uv[2] = new Vector2((width * col) + gap2, 1 - ((width * row) + gap2));
-                    uv[3] = new Vector2((width * (col + 1)) - gap2, 1 - ((width * row) + gap2));
+                    uv[0] = new Vector2((width * col) + halfGap, 1 - ((width * (row + 1)) - halfGap));
+                    uv[1] = new Vector2((width * (col + 1)) - halfGap, 1 - ((width * (row + 1)) - halfGap));
+                    uv[2] = new Vector2((width * col) + halfGap, 1 - ((width * row) + halfGap));
+                    uv[3] = new Vector2((width * (col + 1)) - halfGap, 1 - ((width * row) + halfGap));
                     mesh.uv = uv;
 
                 }
